@@ -96,6 +96,7 @@ namespace SOLDETIX.ServerControls
             {
                 // Any failure, such as a missing or unreadable source, shows ErrorImage instead.
                 ImageUrl = ErrorImage;
+                log = ex.Message;
             }
 
             if (Log)
