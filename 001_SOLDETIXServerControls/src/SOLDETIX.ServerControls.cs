@@ -66,28 +66,30 @@ namespace SOLDETIX.ServerControls
                 // copy.
                 if (!File.Exists(path))
                 {
-                    System.Drawing.Image Img = System.Drawing.Image.FromFile(checkPath);
-
-                    // When one side is zero it is derived from the source proportions, e.g. an
-                    // 800x600 source with ThumbWidth 200 gives ThumbHeight 150. Height is worked
-                    // out first, so when both are set, neither changes.
-                    if (ThumbHeight == 0)
+                    using (System.Drawing.Image Img = System.Drawing.Image.FromFile(checkPath))
                     {
-                        ThumbHeight = (int)(((double)Img.Height / Img.Width) * ThumbWidth);
-                    }
-                    if (ThumbWidth == 0)
-                    {
-                        ThumbWidth = (int)(((double)Img.Width / Img.Height) * ThumbHeight);
-                    }
+                        // When one side is zero it is derived from the source proportions, e.g. an
+                        // 800x600 source with ThumbWidth 200 gives ThumbHeight 150. Height is worked
+                        // out first, so when both are set, neither changes.
+                        if (ThumbHeight == 0)
+                        {
+                            ThumbHeight = (int)(((double)Img.Height / Img.Width) * ThumbWidth);
+                        }
+                        if (ThumbWidth == 0)
+                        {
+                            ThumbWidth = (int)(((double)Img.Width / Img.Height) * ThumbHeight);
+                        }
 
-                    System.Drawing.Image ThumbnailImage = Img.GetThumbnailImage(ThumbWidth, ThumbHeight, new System.Drawing.Image.GetThumbnailImageAbort(ThumbnailCallback), IntPtr.Zero);
-
-                    // The folder is created only when a thumbnail is about to be written.
-                    if (!Directory.Exists(folder))
-                    {
-                        Directory.CreateDirectory(folder);
+                        using (System.Drawing.Image ThumbnailImage = Img.GetThumbnailImage(ThumbWidth, ThumbHeight, new System.Drawing.Image.GetThumbnailImageAbort(ThumbnailCallback), IntPtr.Zero))
+                        {
+                            // The folder is created only when a thumbnail is about to be written.
+                            if (!Directory.Exists(folder))
+                            {
+                                Directory.CreateDirectory(folder);
+                            }
+                            ThumbnailImage.Save(path);
+                        }
                     }
-                    ThumbnailImage.Save(path);
                 }
                 //Set the ImageUrl to the thumbnail in the thumb folder
                 ImageUrl = Path.Combine(ThumbFolder, f.Name);

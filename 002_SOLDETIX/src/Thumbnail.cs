@@ -88,15 +88,17 @@ namespace SOLDETIX
                 // removed.
                 if (!File.Exists(targetFullPath))
                 {
-                    System.Drawing.Image img = System.Drawing.Image.FromFile(s);
+                    using (System.Drawing.Image img = System.Drawing.Image.FromFile(s))
                     // Width and height come straight from ThumbWidth and ThumbHeight, so the
                     // source's aspect ratio is not kept.
-                    System.Drawing.Image thumbImg = img.GetThumbnailImage(ThumbWidth, ThumbHeight, new System.Drawing.Image.GetThumbnailImageAbort(ThumbnailCallback), IntPtr.Zero);
-                    // The folder is created only when a preview must be written.
-                    if (!Directory.Exists(targetPath))
-                        Directory.CreateDirectory(targetPath);
+                    using (System.Drawing.Image thumbImg = img.GetThumbnailImage(ThumbWidth, ThumbHeight, new System.Drawing.Image.GetThumbnailImageAbort(ThumbnailCallback), IntPtr.Zero))
+                    {
+                        // The folder is created only when a preview must be written.
+                        if (!Directory.Exists(targetPath))
+                            Directory.CreateDirectory(targetPath);
 
-                    thumbImg.Save(targetFullPath);
+                        thumbImg.Save(targetFullPath);
+                    }
                 }
 
                 // ImageUrl is replaced with the preview path, so the page renders the preview
