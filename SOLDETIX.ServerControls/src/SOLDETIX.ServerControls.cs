@@ -57,8 +57,8 @@ namespace SOLDETIX.ServerControls
 
             try
             {
-                string checkPath = Server.MapPath(ImageUrl);
-                FileInfo f = new FileInfo(checkPath);
+                string sourcePath = Server.MapPath(ImageUrl);
+                FileInfo f = new FileInfo(sourcePath);
                 string folder = Server.MapPath(ThumbFolder);
                 string path = Path.Combine(folder, f.Name);
                 // The cached copy is found by file name alone, so a later change to the size does
@@ -66,7 +66,7 @@ namespace SOLDETIX.ServerControls
                 // copy.
                 if (!File.Exists(path))
                 {
-                    using (System.Drawing.Image Img = System.Drawing.Image.FromFile(checkPath))
+                    using (System.Drawing.Image Img = System.Drawing.Image.FromFile(sourcePath))
                     {
                         // When one side is zero it is derived from the source proportions, e.g. an
                         // 800x600 source with ThumbWidth 200 gives ThumbHeight 150. Height is worked

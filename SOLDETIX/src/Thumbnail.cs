@@ -70,14 +70,14 @@ namespace SOLDETIX
         /// <param name="e">eventargs</param>
         protected override void OnPreRender(EventArgs e)
         {
-            string s;
+            string sourcePath;
             FileInfo fi;
             string targetPath;
             string targetFullPath;
             try
             {
-                s = Server.MapPath(ImageUrl);
-                fi = new FileInfo(s);
+                sourcePath = Server.MapPath(ImageUrl);
+                fi = new FileInfo(sourcePath);
                 targetPath = Server.MapPath(ThumbFolder);
                 // The preview takes the source's file name, so two sources with the same name
                 // share one preview.
@@ -88,7 +88,7 @@ namespace SOLDETIX
                 // removed.
                 if (!File.Exists(targetFullPath))
                 {
-                    using (System.Drawing.Image img = System.Drawing.Image.FromFile(s))
+                    using (System.Drawing.Image img = System.Drawing.Image.FromFile(sourcePath))
                     // Width and height come straight from ThumbWidth and ThumbHeight, so the
                     // source's aspect ratio is not kept.
                     using (System.Drawing.Image thumbImg = img.GetThumbnailImage(ThumbWidth, ThumbHeight, new System.Drawing.Image.GetThumbnailImageAbort(ThumbnailCallback), IntPtr.Zero))
