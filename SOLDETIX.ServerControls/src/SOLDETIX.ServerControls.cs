@@ -110,7 +110,7 @@ namespace SOLDETIX.ServerControls
                         string path = Path.Combine(Server.MapPath(ThumbFolder), "Log.txt");
                         File.WriteAllText(path, log);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {}
                 }
             }
